@@ -1,0 +1,9 @@
+using System.Xml.Serialization;
+
+namespace ElreNex
+{
+    public class CallarexSettings
+    {
+        public string AuthTokens { get; set; }
+    }
+}
