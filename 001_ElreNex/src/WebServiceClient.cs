@@ -3,11 +3,10 @@ namespace ElreNex
     using ElreNex.CallarexService;
     using System;
     using System.Data.OleDb;
-    using System.EnterpriseServices;
     using System.Runtime.InteropServices;
     using System.ServiceModel;
 
-    [Transaction(TransactionOption.Required), Guid("48C3CAB9-57FD-3A77-9A14-79FA4E22F5A6")]
+    [Guid("48C3CAB9-57FD-3A77-9A14-79FA4E22F5A6")]
     internal  class WebServiceClient
     {
         public string LastError { get; set; }
