@@ -1,0 +1,72 @@
+using System;
+using System.Data.OleDb;
+using System.IO;
+using Opera;
+
+namespace ElreNex.Tests
+{
+    /// <summary>
+    /// An Opera system folder with company Z in a data folder of its own, set up from stubs/opera,
+    /// and the company's data connection opened as a caller opens it.
+    /// </summary>
+    public sealed class OperaData : IDisposable
+    {
+        private readonly TempFolder _folder = new TempFolder();
+
+        public OperaData()
+        {
+            SystemPath = Path.Combine(_folder.Path, "System");
+            DataPath = Path.Combine(_folder.Path, "Z");
+            OperaSetup.CreateSystem(SystemPath);
+            OperaSetup.CreateCompany(SystemPath, "Z", DataPath);
+            Opera = new OperaConnection(SystemPath);
+            Connection = Opera.GetOperaDataConnection("Z");
+            Connection.Open();
+            Callarex.SetNullOff(Connection);
+        }
+
+        public string SystemPath { get; }
+        public string DataPath { get; }
+        public OperaConnection Opera { get; }
+        public OleDbConnection Connection { get; }
+
+        /// <summary>
+        /// Runs SQL with its ? markers taking the values in turn, on the data connection or, when
+        /// given, inside a transaction.
+        /// </summary>
+        public int Execute(string sql, params object[] values)
+        {
+            return Execute(Connection, null, sql, values);
+        }
+
+        public static int Execute(OleDbConnection conn, OleDbTransaction tran, string sql, params object[] values)
+        {
+            using (var command = new OleDbCommand(sql, conn, tran))
+            {
+                foreach (object value in values)
+                {
+                    command.Parameters.Add(new OleDbParameter("?", value));
+                }
+                return command.ExecuteNonQuery();
+            }
+        }
+
+        public object Scalar(string sql, params object[] values)
+        {
+            using (var command = new OleDbCommand(sql, Connection))
+            {
+                foreach (object value in values)
+                {
+                    command.Parameters.Add(new OleDbParameter("?", value));
+                }
+                return command.ExecuteScalar();
+            }
+        }
+
+        public void Dispose()
+        {
+            Connection.Dispose();
+            _folder.Dispose();
+        }
+    }
+}
