@@ -430,10 +430,9 @@ WHERE cw_code=?", conn))
                 // This throws if the cstwh row is missing (null cast to decimal). Callers should
                 // ensure the row exists before an issue or receipt.
                 decimal inStock = (decimal)cmdStockOut.ExecuteScalar();
-                // The quantity is subtracted even when this is called for a receipt. For example,
-                // cs_instock -5 and a receipt of 3 gives -8 here, so receipts that clear a
-                // shortfall are not reflected.
-                inStock -= quantity; // Quantity is always +ve
+                // A receipt passes its quantity negated, so cs_instock -5 and a receipt of 3 gives
+                // -2 here.
+                inStock -= quantity; // Quantity is +ve for an issue
                 // See if we already have a Negative record ready to be updated
                 cmdStockOut.CommandText = "SELECT id FROM ctran WHERE ct_ref+ct_loc=? AND ct_type='N'";
                 object retVal = cmdStockOut.ExecuteScalar();
@@ -545,8 +544,8 @@ WHERE cw_code=?", conn))
                 }
                 else if (type == "R")
                 {
-                    // Delete any negative stock
-                    strRet = NegativeStock(stockRef, stock, warehouse, quantity, unitCost, tran, string.Empty, false, string.Empty);
+                    // Delete any negative stock; the receipt adds to stock, so its quantity goes in negated
+                    strRet = NegativeStock(stockRef, stock, warehouse, -quantity, unitCost, tran, string.Empty, false, string.Empty);
                 }
             }
 

@@ -31,8 +31,8 @@ namespace ElreNex.Tests
         public OleDbConnection Connection { get; }
 
         /// <summary>
-        /// Runs SQL with its ? markers taking the values in turn, on the data connection or, when
-        /// given, inside a transaction.
+        /// Runs SQL with its ? markers taking the values in turn, on the data connection or on a
+        /// given connection and transaction.
         /// </summary>
         public int Execute(string sql, params object[] values)
         {
@@ -51,9 +51,17 @@ namespace ElreNex.Tests
             }
         }
 
+        /// <summary>
+        /// The first field of the first row the SQL reads, its ? markers taking the values in turn.
+        /// </summary>
         public object Scalar(string sql, params object[] values)
         {
-            using (var command = new OleDbCommand(sql, Connection))
+            return Scalar(Connection, sql, values);
+        }
+
+        public static object Scalar(OleDbConnection conn, string sql, params object[] values)
+        {
+            using (var command = new OleDbCommand(sql, conn))
             {
                 foreach (object value in values)
                 {
