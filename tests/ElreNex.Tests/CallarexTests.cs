@@ -121,6 +121,22 @@ namespace ElreNex.Tests
         }
 
         [Fact]
+        public void ReadIniValueFindsTheSectionAndKeyWhateverTheirCase()
+        {
+            using (var folder = new TempFolder())
+            {
+                var ini = Path.Combine(folder.Path, "opera.ini");
+                File.WriteAllText(ini, "[Paths]\r\nSystem Dir=/wrong\r\n [settings] \r\n; comment\r\n  SYSTEM DIR =  /opera/system  \r\nPDF Images Dir=\r\n");
+                Assert.Equal("/opera/system", ReadIniValue(ini, "Settings", "System Dir"));
+                Assert.Equal("", ReadIniValue(ini, "Settings", "PDF Images Dir"));
+                Assert.Equal("", ReadIniValue(ini, "Settings", "Missing"));
+                Assert.Equal("", ReadIniValue(Path.Combine(folder.Path, "none.ini"), "Settings", "System Dir"));
+                File.WriteAllText(ini, "[Settings]\nSystem Dir=" + new string('x', 300));
+                Assert.Equal(new string('x', 254), ReadIniValue(ini, "Settings", "System Dir"));
+            }
+        }
+
+        [Fact]
         public void FolderChecksNameWhatIsMissing()
         {
             using (var folder = new TempFolder())
