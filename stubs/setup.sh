@@ -29,6 +29,6 @@ if [ ! -f /etc/ssl/galvalor/localhost.key ]; then
 fi
 
 mkdir -p /var/run/vsftpd/empty /run/sshd
-pgrep -f "vsftpd $here/vsftpd.conf" > /dev/null || vsftpd "$here/vsftpd.conf"
+pgrep -f "vsftpd .*stubs/vsftpd.conf" > /dev/null || vsftpd "$here/vsftpd.conf"
 ssh-keygen -A > /dev/null
-pgrep -f "sshd -f $here/sshd_config" > /dev/null || /usr/sbin/sshd -f "$here/sshd_config"
+pgrep -f "sshd -f .*stubs/sshd_config" > /dev/null || /usr/sbin/sshd -f "$here/sshd_config"
