@@ -35,7 +35,7 @@ namespace Opera
             using (SqliteCommand command = conn.CreateCommand())
             {
                 conn.Open();
-                command.CommandText = reader.ReadToEnd();
+                command.CommandText = "BEGIN;" + reader.ReadToEnd() + "COMMIT;";
                 command.ExecuteNonQuery();
             }
         }
