@@ -171,15 +171,13 @@ namespace System.Data.OleDb
             Value = value;
         }
 
-        internal OleDbParameter(string name, OleDbType dbType, int size)
+        internal OleDbParameter(string name, int size)
         {
             ParameterName = name;
-            OleDbType = dbType;
             Size = size;
         }
 
         public string ParameterName { get; }
-        public OleDbType OleDbType { get; }
         public int Size { get; }
         public object Value { get; set; }
 
@@ -225,9 +223,10 @@ namespace System.Data.OleDb
             return Add(parameterName, oleDbType, 0);
         }
 
+        // The value's own type decides how it is passed, so the OLE DB type is not kept.
         public OleDbParameter Add(string parameterName, OleDbType oleDbType, int size)
         {
-            return Add(new OleDbParameter(parameterName, oleDbType, size));
+            return Add(new OleDbParameter(parameterName, size));
         }
 
         public void Clear()
