@@ -31,17 +31,11 @@ namespace ElreNex.Tests
         public OleDbConnection Connection { get; }
 
         /// <summary>
-        /// Runs SQL with its ? markers taking the values in turn, on the data connection or on a
-        /// given connection and transaction.
+        /// Runs SQL on the data connection, its ? markers taking the values in turn.
         /// </summary>
         public int Execute(string sql, params object[] values)
         {
-            return Execute(Connection, null, sql, values);
-        }
-
-        public static int Execute(OleDbConnection conn, OleDbTransaction tran, string sql, params object[] values)
-        {
-            using (var command = new OleDbCommand(sql, conn, tran))
+            using (var command = new OleDbCommand(sql, Connection))
             {
                 foreach (object value in values)
                 {
