@@ -736,10 +736,10 @@ WHERE cw_code=?", conn))
             }
  
             // The value is negated, so goods out give a positive goods-out line and a negative
-            // stock line. The quantity is scaled by 10^Dps only, ignoring Factor, unlike the ctran
-            // and chval values. For example, unitCost 1000 with SellDps 2 gives 10, and quantity
-            // -300 with Dps 2 gives 3, so the value is 30.
-            decimal value = unitCost / (int)Math.Pow(10, stock.SellDps) * (-quantity / (int)Math.Pow(10, stock.Dps));
+            // stock line. The quantity is scaled like the ctran and chval values, by Factor when
+            // set, else by 10^Dps. For example, unitCost 1000 with SellDps 2 gives 10, and quantity
+            // -300 with Dps 2 and Factor 0 gives 3, so the value is 30.
+            decimal value = unitCost / (int)Math.Pow(10, stock.SellDps) * (-quantity / (stock.Factor == 0 ? (int)Math.Pow(10, stock.Dps) : stock.Factor));
             // Post stock cost to Nominal
             using (OleDbCommand cmd = new OleDbCommand("INSERT INTO cnoml (cx_nacnt,cx_ncntr,cx_type,cx_date,cx_value,cx_tref,cx_comment," +
 "cx_srcco,cx_cdesc,cx_unique,cx_jrnl,cx_tranid,cx_project,cx_job,cx_mtype,cx_nlpdate) VALUES (?,'',?,?,?,?,?,?,?,?,0,?,'','',?,?)", tran.Connection, tran))
@@ -1081,9 +1081,7 @@ WHERE cj_ref+cj_loc+DTOS(cj_date)=?";
                     cmd.Parameters.Clear();
                     cmd.Parameters.Add("@Quan", OleDbType.Decimal).Value = quantity;
                     cmd.Parameters.Add("@CostVal", OleDbType.Decimal).Value = costValue;
-                    // The item's landed cost is added in full on every movement, not scaled by
-                    // quantity.
-                    cmd.Parameters.Add("@LandedCost", OleDbType.Decimal).Value = stock.LandedCost;
+                    cmd.Parameters.Add("@LandedCost", OleDbType.Decimal).Value = stock.LandedCost * quantity / (stock.Factor == 0 ? (int)Math.Pow(10, stock.Dps) : stock.Factor);
                     cmd.Parameters.Add("@SellVal", OleDbType.Decimal).Value = sellValue;
                     cmd.Parameters.Add("@WipVal", OleDbType.Decimal).Value = wipValue;
                     cmd.Parameters.Add("@WipQty", OleDbType.Decimal).Value = wipQuantity;

@@ -9,13 +9,13 @@ namespace ElreNex.Tests
     {
         static readonly DateTime Date = new DateTime(2026, 1, 15);
 
-        static OperaData WithStockData(bool fifo)
+        static OperaData WithStockData(bool fifo, int factor = 0)
         {
             var data = new OperaData();
-            data.Execute("INSERT INTO cfact (cf_code,cf_dps,cf_selldps,cf_fifo,cf_stock,cf_dfprice) VALUES (?,?,?,?,?,?)", "STK", 0, 0, fifo, true, "S");
+            data.Execute("INSERT INTO cfact (cf_code,cf_dps,cf_selldps,cf_fifo,cf_stock,cf_dfprice,cf_factor) VALUES (?,?,?,?,?,?,?)", "STK", 0, 0, fifo, true, "S", factor);
             data.Execute("INSERT INTO ccatg (cg_code,cg_stgdoa) VALUES (?,?)", "CAT", "5100");
             data.Execute("INSERT INTO nparm (np_stgdia,np_stgdoa,np_stocka) VALUES (?,?,?)", "2150", "5000", "1400");
-            data.Execute("INSERT INTO cname (cn_ref,cn_desc,cn_catag,cn_fact,cn_sell,cn_cost) VALUES (?,?,?,?,?,?)", "WIDGET", "Widget", "CAT", "STK", 15m, 10m);
+            data.Execute("INSERT INTO cname (cn_ref,cn_desc,cn_catag,cn_fact,cn_sell,cn_cost,cn_lc) VALUES (?,?,?,?,?,?,?)", "WIDGET", "Widget", "CAT", "STK", 15m, 10m, 0.4m);
             return data;
         }
 
@@ -53,11 +53,33 @@ namespace ElreNex.Tests
                 Assert.Equal("   6   6   4", data.Scalar("SELECT STR(cs_instock,4,0)+STR(cs_freest,4,0)+STR(cs_iss1,4,0) FROM cstwh WHERE cs_whar=?", "MAIN"));
                 Assert.Equal("   6   6", data.Scalar("SELECT STR(cn_instock,4,0)+STR(cn_freest,4,0) FROM cname"));
                 Assert.Equal("   6  60  90  10  15", data.Scalar("SELECT STR(cj_quan,4,0)+STR(cj_costval,4,0)+STR(cj_sellval,4,0)+STR(cj_cost,4,0)+STR(cj_sell,4,0) FROM chval WHERE cj_date=?", Date));
+                // The landed cost of the day's net 6 in.
+                Assert.Equal(2.4m, data.Scalar("SELECT cj_lc FROM chval"));
                 Assert.Equal(-100m, data.Scalar("SELECT cx_value FROM cnoml WHERE cx_nacnt=? AND cx_mtype=?", "2150", "GOODS_IN"));
                 Assert.Equal(100m, data.Scalar("SELECT cx_value FROM cnoml WHERE cx_nacnt=? AND cx_type=?", "1400", "R"));
                 Assert.Equal(40m, data.Scalar("SELECT cx_value FROM cnoml WHERE cx_nacnt=? AND cx_mtype=?", "5100", "GOODS_OUT"));
                 Assert.Equal(-40m, data.Scalar("SELECT cx_value FROM cnoml WHERE cx_nacnt=? AND cx_type=?", "1400", "I"));
                 Assert.Equal(60m, StockValue(data));
+            }
+        }
+
+        [Fact]
+        public void FactorItemNominalMovesByItsStockValue()
+        {
+            // Priced per 10: 50 received at 3.00 are worth 15.00.
+            using (var data = WithStockData(false, 10))
+            {
+                using (OleDbTransaction tran = data.Connection.BeginTransaction())
+                {
+                    var stock = new StockDetails("WIDGET", "MAIN", tran);
+                    Assert.Equal("", StockReceipt("WIDGET", "MAIN", stock, Date, 50m, "GRN1", "", "", 3m, "S001", "", "", Date, "", true, true, data.Opera, "Z", tran));
+                    tran.Commit();
+                }
+
+                Assert.Equal(15m, data.Scalar("SELECT cj_costval FROM chval"));
+                Assert.Equal(15m, StockValue(data));
+                Assert.Equal(-15m, data.Scalar("SELECT cx_value FROM cnoml WHERE cx_nacnt=?", "2150"));
+                Assert.Equal(15m, data.Scalar("SELECT cx_value FROM cnoml WHERE cx_nacnt=?", "1400"));
             }
         }
 
