@@ -502,9 +502,8 @@ WHERE tx_ctrytyp+tx_trantyp+tx_code=?";
             {
                 cmd.Parameters.Add("@SalesCode", OleDbType.VarChar, 8).Value = salesCode;
 
-                // An unknown sales code makes ExecuteScalar return null, and ToString then throws
-                // NullReferenceException.
-                return cmd.ExecuteScalar().ToString();
+                // An unknown sales code makes ExecuteScalar return null, which gives an empty string.
+                return cmd.ExecuteScalar()?.ToString() ?? string.Empty;
             }
         }
 
@@ -1289,9 +1288,8 @@ WHERE pp_acode=?";
         /// <param name="decimals">Decimal Places To Round To</param>
         public static decimal RoundToDecimals(decimal value, int decimals)
         {
-            // The value is divided by 10^decimals before rounding. 12345 with decimals 2 gives
-            // 123.45, and 0 decimals leaves the value unchanged.
-            return Math.Round(value / ((int)Math.Pow(10, decimals)), decimals);
+            // 123.456 with decimals 2 gives 123.46, and 0 decimals gives 123.
+            return Math.Round(value, decimals);
         }
 
         /// <summary>

@@ -15,6 +15,7 @@ namespace ElreNex
         private readonly string _productVersion;
         private readonly StreamWriter _logFile;
         private const int _maxLogFileSize = 20 * 1024 * 1024;
+        private bool _disposed;
 
         public CallarexLogFile()
         {
@@ -73,12 +74,13 @@ namespace ElreNex
 
         protected virtual void Dispose(bool disposing)
         {
-            // The finalizer passes false and writes nothing.
-            if (disposing && _logFile != null)
+            // The finalizer passes false and writes nothing; a second Dispose does nothing.
+            if (disposing && _logFile != null && !_disposed)
             {
                 UpdateLog("Finished " + _productName);
                 _logFile.WriteLine("");
                 _logFile.Close();
+                _disposed = true;
             }
         }
 

@@ -137,7 +137,7 @@ LEFT JOIN sprfls ON sn_cprfl+IIF(EMPTY(sn_cprfl),sn_account,SPACE(8))=sc_code+sc
                                 PriceListBand = reader.GetString(reader.GetOrdinal("sn_plband"));
                                 Courier = reader.GetDecimal(reader.GetOrdinal("csn_ship"));
                                 SpecialInstructionsCode = reader.GetString(reader.GetOrdinal("csn_sicode"));
-                                PriceList2 = reader.GetString(reader.GetOrdinal("csr_prlst2")) ?? string.Empty;
+                                PriceList2 = reader["csr_prlst2"] as string ?? string.Empty;
                                 ExemptFromSurcharges = reader.GetBoolean(reader.GetOrdinal("csn_exesur"));
                             }
                         }

@@ -40,7 +40,7 @@ namespace ElreNex
             elementName = elementName.Replace("<", "").Replace(">", "");
             XElement iter = parent.Element(ns + elementName);
             if (iter == null)
-                iter = parent.Parent.Element(ns + elementName);
+                iter = parent.Parent?.Element(ns + elementName);
             return iter;
         }
 

@@ -32,7 +32,8 @@ namespace ElreNex
             // After the first call, further Dispose calls do nothing.
             if (_disposedValue) return;
 
-            Conn?.Dispose();
+            // The finalizer leaves the connection alone, as the caller may still hold it.
+            if (disposing) Conn?.Dispose();
 
             _disposedValue = true;
         }

@@ -40,9 +40,18 @@ namespace ElreNex
 		protected OperaContext(string companyId) : this()
 		{
 			CompanyId = companyId;
-			_operaData = _opera.GetOperaDataConnection(CompanyId);
-			_operaData.Open();
-            Callarex.SetNullOff(_operaData);
+			try
+			{
+				_operaData = _opera.GetOperaDataConnection(CompanyId);
+				_operaData.Open();
+				Callarex.SetNullOff(_operaData);
+			}
+			catch
+			{
+				// The caller gets no object to dispose, so the system connection is closed here.
+				_operaSystem.Dispose();
+				throw;
+			}
 		}
 
         protected virtual void Dispose(bool disposing)

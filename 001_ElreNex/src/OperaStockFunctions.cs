@@ -272,10 +272,10 @@ VALUES (?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?)", tran.Connection, tran))
             {
                 if (type == "I" || type == "R" || type == "J" || type == "T")
                 {
-                    // The quantity is passed signed here, negative for issues, so StockNominal can
-                    // tell goods out from goods in by its sign.
+                    // The quantity is passed signed here, negative for issues and returns, so
+                    // StockNominal can tell goods out from goods in by its sign.
                     isSuccessful = StockNominal(stockRef, warehouse, type, reference, date, reference2, 
-                                                account, type == "I" ? -quantity : quantity, cost, stock, ctUnique, 
+                                                account, type == "I" || type == "T" ? -quantity : quantity, cost, stock, ctUnique, 
                                                 tran, operaCompanyId, cxUnique);
                 }                
             }
@@ -427,9 +427,8 @@ WHERE cw_code=?", conn))
             using (OleDbCommand cmdStockOut = new OleDbCommand("SELECT cs_instock FROM cstwh WHERE cs_ref+cs_whar=?", tran.Connection, tran))
             {
                 cmdStockOut.Parameters.Add("@Key", OleDbType.VarChar, 20).Value = string.Format("{0,-16}{1,-4}", stockRef, warehouse);
-                // This throws if the cstwh row is missing (null cast to decimal). Callers should
-                // ensure the row exists before an issue or receipt.
-                decimal inStock = (decimal)cmdStockOut.ExecuteScalar();
+                // A missing cstwh row counts as no stock; UpdateCStWh creates the row afterwards.
+                decimal inStock = (decimal?)cmdStockOut.ExecuteScalar() ?? 0;
                 // A receipt passes its quantity negated, so cs_instock -5 and a receipt of 3 gives
                 // -2 here.
                 inStock -= quantity; // Quantity is +ve for an issue
@@ -510,8 +509,7 @@ WHERE cw_code=?", conn))
         /// <summary>
         /// Common path for every movement type. It resolves the cost (FIFO on issues), updates
         /// daily valuation and company balances for non-allocation types, then writes the ctran
-        /// row. It returns an empty string on success or an error message. Failures from
-        /// InsertCTranRecord are not reported in the result.
+        /// row. It returns an empty string on success or an error message.
         /// </summary>
         private static string PostStockTransaction(string stockRef, string warehouse, string type, DateTime date, decimal quantity,
                                                    string reference, DateTime dueDate, StockDetails stock,
@@ -564,7 +562,7 @@ WHERE cw_code=?", conn))
                 if (updateCompanyBalances)
                 {
                     // Update Opera Company Accounts Balance 
-                    if (!Callarex.UpdateCompanyBalances(opera, operaCompanyId, 0, 0, type == "I" ? -value : value, 0, 0))
+                    if (!Callarex.UpdateCompanyBalances(opera, operaCompanyId, 0, 0, type == "I" || type == "T" ? -value : value, 0, 0))
                     {
                         strRet = "Failed to update Company Balances";                        
                     }
@@ -580,8 +578,11 @@ WHERE cw_code=?", conn))
                     issuePrice = unitCost;
                 }
                 
-                InsertCTranRecord(stockRef, stock, warehouse, type, date, quantity, reference, account, unitCost,                                     
-                                  issuePrice, dueDate, reference2, comment, worksOrder, shippingRef, tran, operaCompanyId, stockToNominal, cxUnique, kitting);                                      
+                if (!InsertCTranRecord(stockRef, stock, warehouse, type, date, quantity, reference, account, unitCost,                                     
+                                  issuePrice, dueDate, reference2, comment, worksOrder, shippingRef, tran, operaCompanyId, stockToNominal, cxUnique, kitting))
+                {
+                    strRet = "Failed to post Stock Transaction";
+                }
             }
             return strRet;
         }
@@ -1065,9 +1066,8 @@ WHERE cj_ref+cj_loc+DTOS(cj_date)=?", tran.Connection, tran))
                 }
                 if (isSuccessful)
                 {
-                    // Only issues are made negative. Returns ("T") are added as positive
-                    // quantities to the day's history.
-                    if (type == "I")
+                    // Issues and returns ("T") take stock out, so they are made negative.
+                    if (type == "I" || type == "T")
                     {
                         quantity = -quantity;  // Issues are -ve
                     }

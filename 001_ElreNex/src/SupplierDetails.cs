@@ -62,16 +62,19 @@ namespace ElreNex
                         while (reader.Read())
                         {
                             this.Name = reader.GetString(reader.GetOrdinal("pn_name"));
-                            this.Currency = reader.GetString(reader.GetOrdinal("pc_currncy"));
-                            this.VatCode = reader.GetString(reader.GetOrdinal("pc_vatcode"));
-                            this.CreditorsControl = reader.GetString(reader.GetOrdinal("pc_crdctrl"));
-                            this.OverallDiscount = reader.GetDecimal(reader.GetOrdinal("pr_odisc"));
-                            this.DueDateType = (int)reader.GetDecimal(reader.GetOrdinal("pr_termtyp"));
-                            this.DueDateDays = (int)reader.GetDecimal(reader.GetOrdinal("pr_termday"));
-                            this.Set1Day = (int)reader.GetDecimal(reader.GetOrdinal("pr_set1day"));
-                            this.Set1Percent = reader.GetDecimal(reader.GetOrdinal("pr_set1pct"));
-                            this.Set2Day = (int)reader.GetDecimal(reader.GetOrdinal("pr_set2day"));
-                            this.Set2Percent = reader.GetDecimal(reader.GetOrdinal("pr_set2pct"));
+                            // The terms and profile rows are left joined, so their fields are null
+                            // when the row is missing; as for customers, the terms are then 1
+                            // (days) and the rest blank or 0.
+                            this.Currency = reader["pc_currncy"] as string ?? string.Empty;
+                            this.VatCode = reader["pc_vatcode"] as string ?? string.Empty;
+                            this.CreditorsControl = reader["pc_crdctrl"] as string ?? string.Empty;
+                            this.OverallDiscount = reader["pr_odisc"] as decimal? ?? 0;
+                            this.DueDateType = (int)(reader["pr_termtyp"] as decimal? ?? 1);
+                            this.DueDateDays = (int)(reader["pr_termday"] as decimal? ?? 0);
+                            this.Set1Day = (int)(reader["pr_set1day"] as decimal? ?? 0);
+                            this.Set1Percent = reader["pr_set1pct"] as decimal? ?? 0;
+                            this.Set2Day = (int)(reader["pr_set2day"] as decimal? ?? 0);
+                            this.Set2Percent = reader["pr_set2pct"] as decimal? ?? 0;
                             this.Analysis = reader.GetString(reader.GetOrdinal("pn_analsys"));
                             this.SupplierType = reader.GetString(reader.GetOrdinal("pn_suptype"));
                             this.SupplyCode = reader.GetString(reader.GetOrdinal("pn_defsupp"));

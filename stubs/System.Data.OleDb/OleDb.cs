@@ -448,6 +448,8 @@ namespace System.Data.OleDb
             return ordinal;
         }
 
+        public object this[string name] => _rows[_row][GetOrdinal(name)];
+
         public string GetString(int ordinal)
         {
             return (string)_rows[_row][ordinal];

@@ -31,8 +31,8 @@ namespace ElreNex.Tests
             Assert.Equal(100.00m, HomeToForeign(125m, 1.25m, true, 2));
             Assert.Equal(80.00m, ForeignToHome(100m, 1.25m, false, 2));
             Assert.Equal(0.12m, HomeToForeign(0.125m, 1m, true, 2));
-            Assert.Equal(123.45m, RoundToDecimals(12345m, 2));
-            Assert.Equal(12345m, RoundToDecimals(12345m, 0));
+            Assert.Equal(123.46m, RoundToDecimals(123.456m, 2));
+            Assert.Equal(123m, RoundToDecimals(123.456m, 0));
             Assert.Throws<DivideByZeroException>(() => ForeignToHome(100m, 0m, false, 2));
         }
 

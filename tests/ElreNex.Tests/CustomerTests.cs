@@ -100,6 +100,7 @@ namespace ElreNex.Tests
                 Assert.Equal(1, noTerms.DueDateType);
                 Assert.Equal(0, noTerms.DueDateDays);
                 Assert.Equal("   ", noTerms.Currency);
+                Assert.Equal("", new CustomerDetails("NOTERMS", "22361", data.Connection).PriceList2);
             }
         }
 

@@ -28,6 +28,10 @@ namespace ElreNex.Tests
             Assert.True(Order.XmlElementExists("ref"));
             Assert.False(Order.XmlElementExists("missing"));
             Assert.Throws<ArgumentNullException>(() => ((XElement)null).XmlElementExists("ref"));
+            // The root has no parent to fall back on.
+            Assert.Equal("H1", Order.Parent.TryGetElementString("header"));
+            Assert.Equal("", Order.Parent.TryGetElementString("missing"));
+            Assert.False(Order.Parent.XmlElementExists("missing"));
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 using System;
 using System.Data.OleDb;
 using System.IO;
+using System.Runtime.CompilerServices;
 using Xunit;
 
 namespace ElreNex.Tests
@@ -57,7 +58,22 @@ namespace ElreNex.Tests
                 var details = data.Opera.ConnectToOperaData("Z", missing);
                 Assert.False(details.Success);
                 Assert.Equal("Opera Data Path " + missing + " does not exist.", details.FailureReason);
+
+                // A connection kept by the caller stays open when its details are collected.
+                OleDbConnection kept = OpenSystemConnection(data.Opera);
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+                Assert.Equal(1m, OperaData.Scalar(kept, "SELECT COUNT(*) FROM seqco"));
+                kept.Dispose();
             }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        static OleDbConnection OpenSystemConnection(OperaConnection opera)
+        {
+            OleDbConnection conn = opera.ConnectToOperaSystem().Conn;
+            conn.Open();
+            return conn;
         }
 
         [Fact]

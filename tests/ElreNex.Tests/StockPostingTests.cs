@@ -60,6 +60,13 @@ namespace ElreNex.Tests
                 Assert.Equal(40m, data.Scalar("SELECT cx_value FROM cnoml WHERE cx_nacnt=? AND cx_mtype=?", "5100", "GOODS_OUT"));
                 Assert.Equal(-40m, data.Scalar("SELECT cx_value FROM cnoml WHERE cx_nacnt=? AND cx_type=?", "1400", "I"));
                 Assert.Equal(60m, StockValue(data));
+
+                // An item missing from cname is not reported as posted.
+                using (OleDbTransaction tran = data.Connection.BeginTransaction())
+                {
+                    var ghost = new StockDetails("GHOST", "MAIN", tran);
+                    Assert.Equal("Failed to post Stock Transaction", StockReceipt("GHOST", "MAIN", ghost, Date, 1m, "GRN2", "", "", 10m, "S001", "", "", Date, "", false, false, data.Opera, "Z", tran));
+                }
             }
         }
 
@@ -103,9 +110,12 @@ namespace ElreNex.Tests
                 Assert.Equal("T   1   0   10  15", CTran(data, 2));
                 Assert.Equal(4m, data.Scalar("SELECT cs_instock FROM cstwh"));
                 Assert.Equal(4m, data.Scalar("SELECT cn_freest FROM cname"));
-                Assert.Equal(6m, data.Scalar("SELECT cj_quan FROM chval"));
-                Assert.Equal(60m, StockValue(data));
+                Assert.Equal(4m, data.Scalar("SELECT cj_quan FROM chval"));
+                Assert.Equal(40m, StockValue(data));
                 Assert.Equal(4m, data.Scalar("SELECT COUNT(*) FROM cnoml"));
+                // The return takes stock out, like an issue.
+                Assert.Equal(10m, data.Scalar("SELECT cx_value FROM cnoml WHERE cx_nacnt=? AND cx_mtype=?", "5100", "GOODS_OUT"));
+                Assert.Equal(-10m, data.Scalar("SELECT cx_value FROM cnoml WHERE cx_nacnt=? AND cx_type=?", "1400", "T"));
             }
         }
 
@@ -153,7 +163,7 @@ namespace ElreNex.Tests
                 void Issue(int day, decimal quantity) => Post((stock, tran) =>
                     StockIssue("WIDGET", "MAIN", Date.AddDays(day), quantity, "INV", stock, tran, data.Opera, "Z", false, false));
 
-                Post((stock, tran) => CheckStockWarehouse("WIDGET", "MAIN", tran));
+                // The first receipt creates the warehouse row.
                 Receive(1, 10m, 120m);
                 Receive(0, 10m, 100m);
                 Issue(2, 15m);

@@ -54,6 +54,13 @@ namespace ElreNex.Tests
                 Assert.True(supp.InterBranch);
                 Assert.False(supp.NorthernIreland);
                 Assert.Throws<ArgumentNullException>(() => new SupplierDetails("S001", (System.Data.OleDb.OleDbTransaction)null));
+
+                // Without a terms or profile row the supplier still loads, on day terms.
+                data.Execute("INSERT INTO pname (pn_account) VALUES (?)", "NOTERMS");
+                var noTerms = new SupplierDetails("NOTERMS", data.Connection);
+                Assert.Equal(1, noTerms.DueDateType);
+                Assert.Equal(0, noTerms.DueDateDays);
+                Assert.Equal("", noTerms.Currency);
             }
         }
 

@@ -88,6 +88,7 @@ namespace ElreNex.Tests
                     Assert.Equal("1", ReadVatCode("1", "3", "SC1", tran));
                     Assert.Equal("3", ReadVatCode("", "3", "SC1", tran));
                     Assert.Equal("2", ReadVatCode("", " ", "SC1", tran));
+                    Assert.Equal("", ReadVatCode("", " ", "SC2", tran));
 
                     var vat = new VatDetails("H", "S", "1", tran);
                     Assert.Equal("2200", vat.NominalAccount.Trim());
