@@ -5,7 +5,8 @@
 #   service stand-in (stubs/CallarexService) listens when the tests start it.
 # - Installs Debian's vsftpd and openssh-server and starts them on 127.0.0.1 with the
 #   configuration beside this script: FTPS on port 21, with a certificate for localhost that this
-#   machine trusts, and SFTP on port 22; both for the local user galvalor, password galvalor.
+#   machine trusts, and SFTP on port 22, whose host keys go into this user's ~/.ssh/known_hosts
+#   under the name localhost; both for the local user galvalor, password galvalor.
 set -euo pipefail
 here=$(cd "$(dirname "$0")" && pwd)
 
@@ -32,3 +33,11 @@ mkdir -p /var/run/vsftpd/empty /run/sshd
 pgrep -f "vsftpd .*stubs/vsftpd.conf" > /dev/null || vsftpd "$here/vsftpd.conf"
 ssh-keygen -A > /dev/null
 pgrep -f "sshd -f .*stubs/sshd_config" > /dev/null || /usr/sbin/sshd -f "$here/sshd_config"
+if ! ssh-keygen -F localhost > /dev/null 2>&1; then
+    mkdir -p ~/.ssh
+    for try in 1 2 3 4 5; do
+        keys=$(ssh-keyscan -4 localhost 2> /dev/null) && [ -n "$keys" ] && break
+        sleep 1
+    done
+    echo "$keys" >> ~/.ssh/known_hosts
+fi

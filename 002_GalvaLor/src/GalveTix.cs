@@ -47,6 +47,7 @@ namespace GalvaLor
             {
                 // Every other method uses _client, so this must succeed before any of them is
                 // called.
+                _client?.Dispose();
                 _client = new FtpClient(host, userName, password);
                 _client.AutoConnect();
                 isSuccessful = _client.IsConnected;

@@ -4,6 +4,8 @@ using System.IO;
 using System.Linq;
 using System.Net.Sockets;
 using System.Runtime.InteropServices;
+using System.Security.Cryptography;
+using System.Text;
 using Renci.SshNet;
 using Renci.SshNet.Common;
 using Renci.SshNet.Sftp;
@@ -51,7 +53,10 @@ public class SolsaLia : IDisposable
 
 		try
 		{
+			_sftpClient?.Dispose();
 			_sftpClient = new SftpClient(host, userName, password);
+			// Only a host key that the user's known_hosts holds for this host is trusted.
+			_sftpClient.HostKeyReceived += (sender, e) => e.CanTrust = IsKnownHost(host, e.HostKey);
 			_sftpClient.Connect();
 			isConnected = _sftpClient.IsConnected;
 		}
@@ -88,6 +93,44 @@ public class SolsaLia : IDisposable
 		return isConnected;
 	}
 
+	/// <summary>
+	/// Whether the user's OpenSSH known_hosts file (~/.ssh/known_hosts) holds the key for the
+	/// host, under its name or its hashed name ("|1|salt|hash").
+	/// </summary>
+	private static bool IsKnownHost(string host, byte[] hostKey)
+	{
+		var knownHosts = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".ssh", "known_hosts");
+		if (!File.Exists(knownHosts))
+		{
+			return false;
+		}
+
+		var key = Convert.ToBase64String(hostKey);
+		foreach (var line in File.ReadLines(knownHosts))
+		{
+			// host[,host...] key-type base64-key [comment]; the key's base64 holds its type too.
+			var fields = line.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+			if (fields.Length >= 3 && fields[2] == key && fields[0].Split(',').Any(name => name == host || IsHashedName(name, host)))
+			{
+				return true;
+			}
+		}
+		return false;
+	}
+
+	private static bool IsHashedName(string name, string host)
+	{
+		var parts = name.Split('|');
+		if (parts.Length != 4 || parts[1] != "1")
+		{
+			return false;
+		}
+		using (var hmac = new HMACSHA1(Convert.FromBase64String(parts[2])))
+		{
+			return Convert.ToBase64String(hmac.ComputeHash(Encoding.ASCII.GetBytes(host))) == parts[3];
+		}
+	}
+
 	public bool UploadFile(string fileName, string directory)
 	{
 		if (directory == null)
@@ -99,7 +142,7 @@ public class SolsaLia : IDisposable
 
 		if (File.Exists(fileName))
 		{
-			using (var fileStream = new FileStream(fileName, FileMode.Open))
+			using (var fileStream = new FileStream(fileName, FileMode.Open, FileAccess.Read))
 			{
 				// Desc: For a fast internet connection.
 				_sftpClient.BufferSize = 1024;
@@ -117,14 +160,14 @@ public class SolsaLia : IDisposable
 				// Upload goes to a temporary name, then a rename, so the final name appears only
 				// once the data is complete; "out/a.csv" uploads as "out/a.filepart".
 				var remoteTempName = Path.ChangeExtension(remoteFileName, "filepart");
-				// dump the file if it exists on the SFTP Server.
+				_sftpClient.UploadFile(fileStream, remoteTempName);
+				// dump the file if it exists on the SFTP Server, once the new one is complete.
 				if (_sftpClient.Exists(remoteFileName))
 				{
 					// SFTP rename usually fails when the target exists, so the old copy is removed
 					// first.
 					_sftpClient.DeleteFile(remoteFileName);
 				}
-				_sftpClient.UploadFile(fileStream, remoteTempName);
 				_sftpClient.RenameFile(remoteTempName, remoteFileName);
 				isSuccess = _sftpClient.Exists(remoteFileName);
 			}

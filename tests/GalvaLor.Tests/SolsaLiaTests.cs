@@ -31,6 +31,12 @@ namespace GalvaLor.Tests
                 Assert.False(sftp.ConnectToSFTP("nosuchhost.invalid", Server.User, Server.Password));
                 Assert.StartsWith("Socket Exception: ", sftp.LastError);
             }
+            using (var sftp = new SolsaLia())
+            {
+                // known_hosts holds the server's key under localhost only.
+                Assert.False(sftp.ConnectToSFTP("127.0.0.1", Server.User, Server.Password));
+                Assert.StartsWith("SSH Connection Exception: ", sftp.LastError);
+            }
         }
 
         [Fact]
