@@ -38,10 +38,10 @@ namespace ElreNex
             // Brackets are stripped so a tag taken from an expression, such as "<ref>", can be
             // passed as is.
             elementName = elementName.Replace("<", "").Replace(">", "");
-            XElement iter = parent.Element(ns + elementName);
-            if (iter == null)
-                iter = parent.Parent?.Element(ns + elementName);
-            return iter;
+            XElement element = parent.Element(ns + elementName);
+            if (element == null)
+                element = parent.Parent?.Element(ns + elementName);
+            return element;
         }
 
         public static string TryGetAttributeString(this XElement parent, string attributeName)
@@ -216,11 +216,10 @@ namespace ElreNex
 
         public static string GetStringInvariant(this System.Resources.ResourceManager rm, string name, params object[] args)
         {
-            CultureInfo currentCultureIgnoreCase = CultureInfo.InvariantCulture;
             string mask = rm.GetStringInvariant(name);
             // The lookup and the formatting both use the invariant culture, so the text does not
             // vary with machine locale.
-            return string.Format(currentCultureIgnoreCase, mask, args);
+            return string.Format(CultureInfo.InvariantCulture, mask, args);
         }
 
         public static bool EqualsIgnoreCase(this string value, string compareString)

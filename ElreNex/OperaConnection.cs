@@ -125,20 +125,18 @@ namespace ElreNex
 
 				if (operaSubKey != null)
 				{
-					// If PathToClientStatic is missing, value is null and the next line throws
+					// If PathToClientStatic is missing, GetValue returns null and ToString throws
 					// NullReferenceException.
-					object value = operaSubKey.GetValue("PathToClientStatic");
-					string AppPath = value.ToString();
-					// This local shadows the SystemPath property; it holds the folder containing
-					// opera.ini, not the system data path.
-					string SystemPath = Callarex.ReadIniValue(
-						Path.Combine(AppPath, "AppPath.ini"),
+					string appPath = operaSubKey.GetValue("PathToClientStatic").ToString();
+					// The folder containing opera.ini, not the system data path.
+					string appIniFolder = Callarex.ReadIniValue(
+						Path.Combine(appPath, "AppPath.ini"),
 						"Paths",
 						"AppINI Dir");
 
 					// Only the ini path is stored here; the constructor reads SystemPath and
 					// PdfImagesFolder from it afterwards.
-					_operaIniPath = Path.Combine(SystemPath, "opera.ini");
+					_operaIniPath = Path.Combine(appIniFolder, "opera.ini");
 					result = true;
 				}
 

@@ -202,8 +202,8 @@ namespace ElreNex
 
             // Factor, when set, overrides the quantity scale; otherwise the scale is 10^Dps. For
             // example, Dps 2 with Factor 0 gives 100, so quantity 250 means 2.50 units.
-            int costDps = stock.Factor == 0 ? (int)Math.Pow(10, stock.Dps) : stock.Factor;
-            int sellDps = (int)Math.Pow(10, stock.SellDps);
+            int quantityScale = stock.Factor == 0 ? (int)Math.Pow(10, stock.Dps) : stock.Factor;
+            int sellScale = (int)Math.Pow(10, stock.SellDps);
 
             // A unique id is generated only for movements outside a works order. The same id is
             // passed on as the nominal transaction id.
@@ -228,13 +228,13 @@ VALUES (?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?)", tran.Connection, tran))
                 cmd.Parameters.Add("@Reference", OleDbType.VarChar, 10).Value = reference;
                 cmd.Parameters.Add("@Account", OleDbType.VarChar, 8).Value = account;
                 // For issues ct_cost holds the line cost value, not the unit cost. For example
-                // cost 1200, quantity 300, costDps 100 gives 3600. Other types store the unit
+                // cost 1200, quantity 300, quantityScale 100 gives 3600. Other types store the unit
                 // cost.
-                cmd.Parameters.Add("@CostPrice", OleDbType.Decimal).Value = (type == "I") ? cost * quantity / costDps : cost;
+                cmd.Parameters.Add("@CostPrice", OleDbType.Decimal).Value = (type == "I") ? cost * quantity / quantityScale : cost;
                 // The sell value is scaled by both sell and quantity factors. For example,
-                // issuePrice 1500 with SellDps 2 gives 15, and quantity 300 with costDps 100 gives
+                // issuePrice 1500 with SellDps 2 gives 15, and quantity 300 with quantityScale 100 gives
                 // 3, so the value is 45. Returns store issuePrice unscaled.
-                cmd.Parameters.Add("@SellingValue", OleDbType.Decimal).Value = (type == "I" || (type == "A" || type == "D") && string.IsNullOrWhiteSpace(worksOrder)) ? issuePrice / sellDps * (quantity / costDps) : (type == "T" ? issuePrice : 0);
+                cmd.Parameters.Add("@SellingValue", OleDbType.Decimal).Value = (type == "I" || (type == "A" || type == "D") && string.IsNullOrWhiteSpace(worksOrder)) ? issuePrice / sellScale * (quantity / quantityScale) : (type == "T" ? issuePrice : 0);
                 cmd.Parameters.Add("@DueDate", OleDbType.Date).Value = dueDate;
                 cmd.Parameters.Add("@Ref2", OleDbType.VarChar, 10).Value = reference2;
                 // TimeOfDay.ToString() can include fractional seconds, for example
@@ -423,7 +423,7 @@ WHERE cw_code=?", conn))
                                      string operaCompanyId, bool stock2Nominal, string cxUnique)
         {
             string strRet = string.Empty;
-            decimal Id = 0;
+            decimal id = 0;
             using (OleDbCommand cmdStockOut = new OleDbCommand("SELECT cs_instock FROM cstwh WHERE cs_ref+cs_whar=?", tran.Connection, tran))
             {
                 cmdStockOut.Parameters.Add("@Key", OleDbType.VarChar, 20).Value = string.Format("{0,-16}{1,-4}", stockRef, warehouse);
@@ -437,13 +437,13 @@ WHERE cw_code=?", conn))
                 object retVal = cmdStockOut.ExecuteScalar();
                 if (retVal != null)
                 {
-                    Id = (decimal)retVal;
+                    id = (decimal)retVal;
                 }
 
                 // Stock is still short after this movement, so the shortfall is recorded.
                 if (inStock < 0)
                 {
-                    if (Id == 0) // If not insert
+                    if (id == 0) // If not insert
                     { 
                         // Write negative stock into transaction file
                         InsertCTranRecord(stockRef, stock, warehouse, "N", DateTime.Now, inStock, "Issue", string.Empty, unitCost,
@@ -457,17 +457,17 @@ WHERE cw_code=?", conn))
                         cmdStockOut.Parameters.Add("@Date", OleDbType.Date).Value = DateTime.Now;
                         cmdStockOut.Parameters.Add("@Quantity", OleDbType.Decimal).Value = inStock;
                         cmdStockOut.Parameters.Add("@UnitCost", OleDbType.Decimal).Value = unitCost;
-                        cmdStockOut.Parameters.Add("@Id", OleDbType.Decimal).Value = Id;
+                        cmdStockOut.Parameters.Add("@Id", OleDbType.Decimal).Value = id;
                         cmdStockOut.ExecuteNonQuery();
                     }
                 }
-                else if (Id > 0)
+                else if (id > 0)
                 {
                     // Stock is back to zero or above, so the existing marker is zeroed rather than
                     // deleted.
                     cmdStockOut.CommandText = "UPDATE ctran SET ct_quan=0 WHERE id=?";
                     cmdStockOut.Parameters.Clear();
-                    cmdStockOut.Parameters.Add("@Id", OleDbType.Decimal).Value = Id;
+                    cmdStockOut.Parameters.Add("@Id", OleDbType.Decimal).Value = id;
                     cmdStockOut.ExecuteNonQuery();
                 }
             }
