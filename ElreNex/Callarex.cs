@@ -25,8 +25,7 @@ namespace ElreNex
             // Both credential kinds are filled in, so the same object serves a binding that
             // authenticates by user name or by Windows identity. The Windows side always uses the
             // current process's network credentials, not the user name and password passed in.
-            var cred = new ClientCredentials { UserName = { UserName = userName, Password = password }, Windows = { ClientCredential = CredentialCache.DefaultNetworkCredentials } };
-            return cred;
+            return new ClientCredentials { UserName = { UserName = userName, Password = password }, Windows = { ClientCredential = CredentialCache.DefaultNetworkCredentials } };
         }
 
         /// <summary>
@@ -769,7 +768,7 @@ WHERE tx_ctrytyp+tx_trantyp+tx_code=?";
             }
             // The limit is asymmetric: -99,999,999 to 999,999,999 inclusive, checked whatever
             // flags are set.
-            if (quantity < new decimal(-99999999) || quantity > new decimal(999999999))
+            if (quantity < -99999999m || quantity > 999999999m)
             {
                 return description + " exceeds system limit.";
             }

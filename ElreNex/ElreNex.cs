@@ -181,7 +181,7 @@ namespace ElreNex
 
         public static string ToYOrN(this bool value)
         {
-            return (!value) ? "N" : "Y";
+            return value ? "Y" : "N";
         }
 
         public static string RemoveString(this string value, string removeValue)
@@ -255,7 +255,7 @@ namespace ElreNex
         public static void CreateStoredProcedure(this SqlConnection value, string name, string code, string paramsList)
         {
             // Doubling ']' keeps the name inside the bracketed identifier. The name is then
-            // quote-doubled again at 240 because it also appears inside the EXEC literal.
+            // quote-doubled as well where it appears inside the EXEC literal.
             string safeName = name?.Replace("]", "]]");
             StringBuilder createStoredProc = new StringBuilder();
             createStoredProc.AppendLine("DROP PROCEDURE IF EXISTS [dbo].[" + safeName + "];");

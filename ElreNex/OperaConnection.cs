@@ -107,7 +107,7 @@ namespace ElreNex
 
 			// The 32-bit registry view is forced so the same keys are found whether this process
 			// runs as 32-bit or 64-bit.
-			using (RegistryKey hklm = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, RegistryView.Registry32))
+			using (RegistryKey hklm = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32))
 			{
 				RegistryKey operaSubKey = hklm.OpenSubKey(operaKey);
 				// The O3 client key is tried first and the older client key only when it is

@@ -325,8 +325,7 @@ WHERE pn_account=?";
                 command.Parameters.Add("@Reference", OleDbType.VarChar, 20).Value = reference;
                 // ExecuteScalar returns an object whose numeric type depends on the provider, so
                 // Convert.ToInt32 is used instead of a direct cast.
-                int count = System.Convert.ToInt32(command.ExecuteScalar());
-                return count > 0;
+                return System.Convert.ToInt32(command.ExecuteScalar()) > 0;
             }
         }
 

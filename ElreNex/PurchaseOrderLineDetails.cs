@@ -35,7 +35,7 @@ namespace ElreNex
             }
             using (OleDbCommand cmd = new OleDbCommand("SELECT do_dcref,do_dcline,do_account,do_supref,\r\ndo_cnref,do_desc,do_cwcode,do_jcstdoc,do_jphase,do_jccode,do_jline,do_reqqty,do_invqty,do_discp,do_discv,\r\ndo_dplace,do_jlineid FROM doline WHERE do_dcref+STR(do_dcline,7,0)=?", tran.Connection, tran))
             {
-                cmd.Parameters.Add("@Key", OleDbType.VarChar, 0x11).Value = string.Format("{0,-10}{1,7}", orderNumber, orderLine);
+                cmd.Parameters.Add("@Key", OleDbType.VarChar, 17).Value = string.Format("{0,-10}{1,7}", orderNumber, orderLine);
                 using (OleDbDataReader reader = cmd.ExecuteReader())
                 {
                     if (reader.HasRows)

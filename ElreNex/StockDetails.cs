@@ -65,7 +65,7 @@ namespace ElreNex
             using (OleDbCommand cmd = new OleDbCommand("SELECT cn_desc,cn_anal,cn_catag,cn_sell,cn_cost,cn_lcost,cn_discmat,\r\ncn_exten,cn_ssell,cn_sdate1,cn_sdate2,cn_nsell,cn_ndate,cn_sett,cn_line,cn_over,cn_ntmass,cn_comcode,cn_cntorig,cn_supunit,cn_panal,cn_lc,\r\ncn_assmflg,cn_matcost,cn_labcost,cn_assmmin,cn_kitting,cn_mantime,NVL(cf_factor,0) AS cf_factor,NVL(cf_dps,2) AS cf_dps,\r\nNVL(cf_selldps,2) AS cf_selldps,NVL(cf_fifo,.F.) AS cf_fifo,NVL(cf_stock,.F.) AS cf_stock,NVL(cf_dfprice,'C') AS cf_dfprice,\r\nNVL(cf_labour,.F.) AS cf_labour,NVL(cg_stgdia,'') AS cg_stgdia,NVL(cg_stgdoa,'') AS cg_stgdoa,NVL(cg_stocka,'') AS cg_stocka,\r\nNVL(cs_bin,'') AS cs_bin,NVL(cs_cost,0) AS cs_cost,NVL(cs_sell,0) AS cs_sell,NVL(cs_lcost,0) AS cs_lcost,NVL(cs_matcost,0) AS cs_matcost,\r\nNVL(cs_labcost,0) AS cs_labcost\r\nFROM cname\r\nLEFT JOIN cfact ON cname.cn_fact=cfact.cf_code\r\nLEFT JOIN ccatg ON cname.cn_catag=ccatg.cg_code\r\nLEFT JOIN cstwh ON cname.cn_ref+?=cstwh.cs_ref+cstwh.cs_whar\r\nWHERE cn_ref=?", conn, tran))
             {
                 cmd.Parameters.Add("@Warehouse", OleDbType.VarChar, 4).Value = warehouse;
-                cmd.Parameters.Add("@StockRef", OleDbType.VarChar, 0x10).Value = stockRef;
+                cmd.Parameters.Add("@StockRef", OleDbType.VarChar, 16).Value = stockRef;
                 using (OleDbDataReader reader = cmd.ExecuteReader())
                 {
                     if (reader.HasRows)
